@@ -102,6 +102,7 @@ public class GameController : MonoBehaviour
             if (maxScoreSlider == playerCountSlider)
             {
                 Debug.LogError("Max Score Slider and Player Count Slider must reference different UI sliders.", this);
+                maxScoreSlider = null;
                 return;
             }
 
