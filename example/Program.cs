@@ -89,7 +89,7 @@ public class Scene
     static GameObject Make(string name, GameObject parent)
     {
         GameObject gameObject = new GameObject(name);
-        gameObject.transform.SetParent(parent.transform, false);
+        gameObject.transform.SetParent(parent.transform);
         return gameObject;
     }
 

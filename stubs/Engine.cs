@@ -232,17 +232,13 @@ namespace UnityEngine
             return Vector3.Scale(Quaternion.Inverse(localRotation) * (inParent - localPosition), new Vector3(1f / localScale.x, 1f / localScale.y, 1f / localScale.z));
         }
 
-        public void SetParent(Transform parent, bool worldPositionStays)
+        public void SetParent(Transform parent)
         {
             Vector3 oldPosition = position;
             Quaternion oldRotation = rotation;
             Attach(parent);
-            if (worldPositionStays)
-            {
-                position = oldPosition;
-                rotation = oldRotation;
-            }
-
+            position = oldPosition;
+            rotation = oldRotation;
             gameObject.Refresh();
         }
 

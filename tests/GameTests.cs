@@ -81,7 +81,7 @@ public class GameTests
     {
         game.gameObject.SetActive(false);
         game.maxScoreSlider = null;
-        new GameObject("Extra").AddComponent<Slider>().transform.SetParent(scene.startupUI.transform, false);
+        new GameObject("Extra").AddComponent<Slider>().transform.SetParent(scene.startupUI.transform);
         Assert.Contains("multiple sliders", Output(() => game.gameObject.SetActive(true)));
         Assert.Null(game.maxScoreSlider);
 
