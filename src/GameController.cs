@@ -233,7 +233,7 @@ public class GameController : MonoBehaviour
     {
         if (maxScoreSlider != null)
         {
-            maxScore = maxScoreSlider.value;
+            UpdateMaxScore(maxScoreSlider.value);
         }
 
         int activePlayerCount = Mathf.Min(playerCount, players.Length);

@@ -33,9 +33,6 @@ public class ring_gizmo : MonoBehaviour
     {
         int numberOfPlayers = FindFirstObjectByType<GameController>().playerCount;
 
-        // Drop references to players that have been destroyed.
-        spawnedPlayers.RemoveAll(spawnedPlayer => spawnedPlayer == null);
-
         if (spawnedPlayerCount != numberOfPlayers)
         {
             ClearSpawnedPlayers();
@@ -43,9 +40,18 @@ public class ring_gizmo : MonoBehaviour
             startingAngle = Random.Range(0f, Mathf.PI * 2f);
         }
 
-        for (int playerIndex = spawnedPlayers.Count; playerIndex < numberOfPlayers; playerIndex++)
+        // Spawn players that are missing or have been destroyed, each in its own slot.
+        for (int playerIndex = 0; playerIndex < numberOfPlayers; playerIndex++)
         {
-            SpawnPlayer(playerIndex, numberOfPlayers);
+            if (playerIndex == spawnedPlayers.Count)
+            {
+                spawnedPlayers.Add(null);
+            }
+
+            if (spawnedPlayers[playerIndex] == null)
+            {
+                SpawnPlayer(playerIndex, numberOfPlayers);
+            }
         }
     }
 
@@ -56,7 +62,8 @@ public class ring_gizmo : MonoBehaviour
         Vector3 playerPosition = GetPointOnCircle(angle);
         Quaternion playerRotation = Quaternion.LookRotation(transform.position - playerPosition, transform.up);
         GameObject player = Instantiate(prefab, playerPosition, playerRotation, transform);
-        spawnedPlayers.Add(player);
+        player.transform.SetSiblingIndex(playerIndex);
+        spawnedPlayers[playerIndex] = player;
     }
 
     public void ClearSpawnedPlayers()

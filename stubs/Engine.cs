@@ -250,6 +250,13 @@ namespace UnityEngine
         }
 
         public int GetSiblingIndex() => parent == null ? 0 : parent.children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            parent.children.Remove(this);
+            parent.children.Insert(index, this);
+        }
+
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
         public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation *= Quaternion.Euler(xAngle, yAngle, zAngle);
     }

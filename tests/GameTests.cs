@@ -74,6 +74,11 @@ public class GameTests
         Assert.Same(scene.maxScoreSlider, game.maxScoreSlider);
         Do("maxscore 7", "start");
         Assert.Equal(7f, game.maxScore);
+
+        // A slider at Unity's default minimum of zero keeps the score to win above zero.
+        scene.maxScoreSlider.minValue = 0f;
+        Do("maxscore 0", "start");
+        Assert.Equal(0.01f, game.maxScore);
     }
 
     [Fact]
@@ -122,18 +127,31 @@ public class GameTests
         Assert.Equal(6, keys.Distinct().Count());
         Assert.All(keys, key => Assert.InRange(key, KeyCode.A, KeyCode.Z));
 
-        hand_controller[] hands = Scene.Hands();
-        Assert.Equal(3, hands.Length);
-        Vector3 sum = hands.Aggregate(new Vector3(0f, 0f, 0f), (total, hand) => total + hand.transform.position);
-        Assert.Equal(0f, Distance(centre * 3f, sum), 3);
-        foreach (hand_controller hand in hands)
+        void AssertHandsAroundTheRing()
         {
-            Assert.Equal(2f, Distance(centre, hand.transform.position), 3);
-            Assert.Equal(0f, Distance(centre, hand.transform.position + hand.transform.forward * 2f), 3);
-            GameController.PlayerData player = game.players[hand.playerNumber - 1];
-            string[] labels = hand.gameObject.GetComponentsInChildren<TMP_Text>(false).Select(label => label.text).ToArray();
-            Assert.Equal(new[] { player.playerName, player.firstKey.ToString(), player.secondKey.ToString() }, labels);
+            hand_controller[] hands = Scene.Hands();
+            Assert.Equal(new[] { 1, 2, 3 }, hands.Select(hand => hand.playerNumber).OrderBy(number => number));
+            Vector3 sum = hands.Aggregate(new Vector3(0f, 0f, 0f), (total, hand) => total + hand.transform.position);
+            Assert.Equal(0f, Distance(centre * 3f, sum), 3);
+            foreach (hand_controller hand in hands)
+            {
+                Assert.Equal(2f, Distance(centre, hand.transform.position), 3);
+                Assert.Equal(0f, Distance(centre, hand.transform.position + hand.transform.forward * 2f), 3);
+                GameController.PlayerData player = game.players[hand.playerNumber - 1];
+                string[] labels = hand.gameObject.GetComponentsInChildren<TMP_Text>(false).Select(label => label.text).ToArray();
+                Assert.Equal(new[] { player.playerName, player.firstKey.ToString(), player.secondKey.ToString() }, labels);
+            }
         }
+
+        AssertHandsAroundTheRing();
+
+        // A destroyed hand other than the last is spawned again in its own slot when its root is switched on again.
+        Object.Destroy(Scene.Hands().First(hand => hand.playerNumber == 2).gameObject);
+        Do("wait 0.1");
+        ring.transform.parent.gameObject.SetActive(false);
+        ring.transform.parent.gameObject.SetActive(true);
+        Do("wait 0.1");
+        AssertHandsAroundTheRing();
     }
 
     [Fact]
